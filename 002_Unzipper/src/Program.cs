@@ -135,7 +135,7 @@ namespace Unzipper
 
                                 // Existing files are overwritten because overrideFile is always
                                 // true.
-                                e.Extract(targetDirectory, overrideFile);
+                                e.Extract(targetDirectory, overrideFile ? ExtractExistingFileAction.OverwriteSilently : ExtractExistingFileAction.Throw);
 
                             }
                             catch (Exception ex)
