@@ -49,4 +49,25 @@ namespace NortaVan.Cryptography
             : base(info, context)
         { }
     }
+
+    /// <summary>
+    /// Raised when the signer's certificate cannot be verified.
+    /// </summary>
+    public class CertificateVerificationException : Exception
+    {
+        public CertificateVerificationException()
+        { }
+
+        public CertificateVerificationException(string message) 
+            : base(message)
+        { }
+
+        public CertificateVerificationException(string message, Exception innerException) 
+            : base(message, innerException)
+        { }
+
+        protected CertificateVerificationException(SerializationInfo info, StreamingContext context) 
+            : base(info, context)
+        { }
+    }
 }

@@ -90,9 +90,6 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
                 fMessage.Size = new System.Drawing.Size(390, 150);
                 fMessage.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
                 fMessage.Text = caption;
-                // AutoSize lets the form grow past the 390x150 starting size to fit its children.
-                // It never shrinks below that size.
-                fMessage.AutoSize = true;
                 // TopMost keeps the box above other windows, and ShowInTaskbar false keeps it off
                 // the taskbar, so it behaves like a system message box.
                 fMessage.TopMost = true;
@@ -245,6 +242,10 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
                 LoadNo(2);
                 LoadCancel(3);
             }
+            // AutoSize lets the form grow past the 390x150 starting size to fit its children.
+            // It never shrinks below that size. It is set once the children are laid out: Mono
+            // leaves a docked child of an AutoSize form unsized until the form is shown.
+            fMessage.AutoSize = true;
         }
         static void rtbMessageText_Click(object sender, EventArgs e)
         {
