@@ -72,11 +72,16 @@ namespace Security.Tests
 
         internal DialogDriver Then(string formName, string button, Action<Form> before = null)
         {
-            steps.Enqueue(new KeyValuePair<string, Action<Form>>(formName, form =>
+            return Then(formName, form =>
             {
                 before?.Invoke(form);
                 ((Button)form.Controls.Find(button, true)[0]).PerformClick();
-            }));
+            });
+        }
+
+        internal DialogDriver Then(string formName, Action<Form> action)
+        {
+            steps.Enqueue(new KeyValuePair<string, Action<Form>>(formName, action));
             return this;
         }
 

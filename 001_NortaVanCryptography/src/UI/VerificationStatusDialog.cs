@@ -26,19 +26,24 @@ namespace NortaVan.Cryptography.UI {
         }
 
         /// <summary>
-        /// Appends each piece at the caret. Selection formatting is set first so the inserted
-        /// SelectedText takes it. A null font or negative indent keeps the previous value. Colours
-        /// are always replaced, and null text inserts nothing.
+        /// Appends each piece at the end. The inserted piece is then selected and formatted, which
+        /// Mono needs, and only once the box has its window handle (reading Handle creates it). A
+        /// null font or negative indent keeps the previous value. Colours are always replaced, and
+        /// null text inserts nothing.
         /// </summary>
         internal void SetText(IList<RichString> richStrings)
         {
+            System.IntPtr handle = this.richTextBox1.Handle;
             foreach (RichString richString in richStrings)
             {
+                int start = this.richTextBox1.TextLength;
+                if(richString.SelectionText!=null) this.richTextBox1.SelectedText = richString.SelectionText;
+                this.richTextBox1.Select(start, this.richTextBox1.TextLength - start);
                 this.richTextBox1.SelectionColor = richString.SelectionColor;
                 if(richString.SelectionFont!=null) this.richTextBox1.SelectionFont = richString.SelectionFont;
                 if(richString.SelectionIndent>=0) this.richTextBox1.SelectionIndent = richString.SelectionIndent;
                 this.richTextBox1.SelectionBackColor = richString.SelectionBackColor;
-                if(richString.SelectionText!=null) this.richTextBox1.SelectedText = richString.SelectionText;
+                this.richTextBox1.Select(this.richTextBox1.TextLength, 0);
             }
         }
 

@@ -259,10 +259,11 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
         }
         static void dnmfMessage_KeyDown(object sender, KeyEventArgs e)
         {
-            // Keys are matched by enum name. Enter always returns OK and Escape always returns
+            // Keys are matched by enum name, Enter by value: Mono names Keys.Return "Enter". Enter
+            // always returns OK and Escape always returns
             // Cancel, whatever button set is shown. For example, YesNo plus Enter returns OK, not
             // Yes.
-            if (e.KeyCode.ToString() == "Return")
+            if (e.KeyCode == Keys.Return)
             {
                 fMessage.DialogResult = DialogResult.OK;
                 fMessage.Close();
