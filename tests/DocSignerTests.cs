@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -69,7 +70,7 @@ namespace Security.Tests
             DialogDriver driver = Sign("Jan Testowy", out signed);
 
             Assert.True(signed);
-            Assert.True(File.Exists(signature + ".xades"));
+            Assert.Equal(new[] { signature + ".xades", files[0], files[1] }, Directory.GetFiles(work).OrderBy(f => f, StringComparer.Ordinal));
             Assert.Equal(new[] { "CertificatesGrid: Wybierz certyfikat", "AIMsg: Podpis elektroniczny" }, driver.Seen);
 
             string status;

@@ -403,9 +403,9 @@ namespace NortaVan.Cryptography.Core
                 // The directory is restored before the cleanup below, so a failed delete cannot
                 // leave the process in the resources' directory.
                 Directory.SetCurrentDirectory(oldCurDirectory);
-                // Deletes the encoded-name copy made in PrepareSignature, checked for the first
-                // resource only. The path always differs from the original name, so the original
-                // file is never deleted.
+                // Deletes the encoded-name copies made in PrepareSignature, one for each resource
+                // whose name changes. The path always differs from the original name, so the
+                // original file is never deleted.
                 foreach (string resource in resources)
                 {
                     string currentResource = resource;
@@ -415,7 +415,6 @@ namespace NortaVan.Cryptography.Core
                     {
                         File.Delete(fi.DirectoryName + "/" + urn);
                     }
-                    break;
                 }
                 if (log.IsDebugEnabled) log.Debug("Katalog bieżący ustawony ponownie na {0}.", oldCurDirectory);
             }
