@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Text.RegularExpressions;
 using System.Xml;
 using NortaVan.Cryptography;
@@ -35,14 +36,14 @@ namespace Security.Tests
             Directory.Delete(work, true);
         }
 
-        private DialogDriver Sign(string commonName, out bool result)
+        private DialogDriver Sign(string commonName, out bool result, bool addSubject = false)
         {
             using (DialogDriver driver = new DialogDriver()
                 .Then("CertificatesGrid", "bwsOk", grid => DialogDriver.SelectCertificate(grid, commonName))
                 .Then("AIMsg", "bwsOK")
                 .Start())
             {
-                result = new DocSigner().SignDetachedResources(files, signature);
+                result = new DocSigner { AddSubject = addSubject }.SignDetachedResources(files, signature);
                 return driver;
             }
         }
@@ -58,6 +59,13 @@ namespace Security.Tests
             }
         }
 
+        private string[] SubjectNames()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(signature + ".xades");
+            return doc.GetElementsByTagName("X509SubjectName", SignedXml.XmlDsigNamespaceUrl).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+        }
+
         private Signer SoftwareSigner(X509Certificate2 cert)
         {
             return new Signer { Certificate = cert, Resources = files, FileName = signature };
@@ -67,11 +75,12 @@ namespace Security.Tests
         public void SignThenVerifyAndAChangedFileFails()
         {
             bool signed;
-            DialogDriver driver = Sign("Jan Testowy", out signed);
+            DialogDriver driver = Sign("Jan Testowy", out signed, true);
 
             Assert.True(signed);
             Assert.Equal(new[] { signature + ".xades", files[0], files[1] }, Directory.GetFiles(work).OrderBy(f => f, StringComparer.Ordinal));
             Assert.Equal(new[] { "CertificatesGrid: Wybierz certyfikat", "AIMsg: Podpis elektroniczny" }, driver.Seen);
+            Assert.Equal(new[] { new X509Certificate2(Path.Combine(TestStore.Data, "user.pfx"), "test").Subject }, SubjectNames());
 
             string status;
             Assert.True(Verify(out status));
@@ -89,6 +98,7 @@ namespace Security.Tests
             bool signed;
             Sign("Samodzielny Testowy", out signed);
             Assert.True(signed);
+            Assert.Empty(SubjectNames());
 
             string status;
             Assert.False(Verify(out status));

@@ -112,6 +112,7 @@ namespace NortaVan.Cryptography
                 signer.Flags = keyInfo.Flags;
                 signer.Resources = resourcesToSign;
                 signer.FileName = signatureFile;
+                signer.AddSubject = AddSubject;
 
                 try
                 {

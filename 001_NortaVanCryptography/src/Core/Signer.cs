@@ -251,6 +251,11 @@ namespace NortaVan.Cryptography.Core
                     log.Debug("Dodano wszystkie referencje do podpisywanych zasobów.");
                     log.Debug("Rozpoczynam tworzenie KeyInfo.");
                 }
+                Xml.KeyInfoX509Data x509Data = new Xml.KeyInfoX509Data(cert);
+                if (addSubject)
+                    x509Data.AddSubjectName(cert.Subject);
+                signedXml.KeyInfo = new Xml.KeyInfo();
+                signedXml.KeyInfo.AddClause(x509Data);
             }
             catch (Exception)
             {

@@ -38,14 +38,11 @@ namespace NortaVan.Cryptography.Core
         private XmlElement qualifyingProperties;
 
         /// <summary>
-        /// Metoda przygotowuje KeyInfo z certyfikatem oraz podpisane właściwości XAdES-BES.
+        /// Metoda przygotowuje podpisane właściwości XAdES-BES.
         /// </summary>
         /// <param name="cert">Certyfikat podpisującego.</param>
         internal void InitalizeSign(X509Certificate2 cert)
         {
-            KeyInfo = new KeyInfo();
-            KeyInfo.AddClause(new KeyInfoX509Data(cert));
-
             XmlDocument doc = new XmlDocument();
             qualifyingProperties = AddElement(doc, "xades", "QualifyingProperties", XadesNamespaceUrl);
             XmlElement signedProperties = AddElement(qualifyingProperties, "xades", "SignedProperties", XadesNamespaceUrl);
@@ -75,7 +72,7 @@ namespace NortaVan.Cryptography.Core
             reference.Type = SignedPropertiesType;
             reference.AddTransform(new XmlDsigExcC14NTransform());
             AddReference(reference);
-            if (log.IsDebugEnabled) log.Debug("Utworzono KeyInfo i podpisane właściwości XAdES dla certyfikatu {0}.", cert.Subject);
+            if (log.IsDebugEnabled) log.Debug("Utworzono podpisane właściwości XAdES dla certyfikatu {0}.", cert.Subject);
         }
 
         private static XmlElement AddElement(XmlNode parent, string prefix, string name, string namespaceUrl)
