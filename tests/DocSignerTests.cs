@@ -183,5 +183,23 @@ namespace Security.Tests
 
             Assert.False(new Verifier { Resources = files, FileName = signature }.CheckSignature());
         }
+
+        [Fact]
+        public void KeyValueWithoutCertificateFailsBothChecks()
+        {
+            Signer signer = SoftwareSigner(new X509Certificate2(Path.Combine(TestStore.Data, "user.pfx"), "test"));
+            signer.PrepareSignature();
+            signer.ReadPrivateKey(null);
+            XmlElement xml = signer.Sign();
+            KeyInfo keyValue = new KeyInfo();
+            keyValue.AddClause(new RSAKeyValue((RSA)signer.Certificate.PublicKey.Key));
+            XmlNode keyInfo = xml.GetElementsByTagName("KeyInfo", SignedXml.XmlDsigNamespaceUrl)[0];
+            xml.ReplaceChild(xml.OwnerDocument.ImportNode(keyValue.GetXml(), true), keyInfo);
+            Assert.True(XmlUtil.WriteXmlTo(xml, signature));
+
+            Verifier verifier = new Verifier { Resources = files, FileName = signature };
+            Assert.False(verifier.CheckSignature());
+            Assert.False(verifier.VerifyCertificate());
+        }
     }
 }

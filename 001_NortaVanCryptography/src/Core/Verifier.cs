@@ -128,8 +128,8 @@ namespace NortaVan.Cryptography.Core
                 Directory.SetCurrentDirectory(dirName);
                 if (log.IsDebugEnabled) log.Debug("Tymczasowo zmieniono bieżący katalog z {0} na {1}.", oldCurDirectory, dirName);
 
-                // This checks only the signature value, with the key found in KeyInfo. Trust in
-                // the certificate is left to VerifyCertificate.
+                // This checks only the signature value, with the key of a certificate in KeyInfo.
+                // Trust in the certificate is left to VerifyCertificate.
                 res = signedXml.CheckSignature();
                 if (log.IsDebugEnabled) log.Debug("Wynik weryfikacji matematycznej: {0}.", res);
             }
@@ -167,7 +167,8 @@ namespace NortaVan.Cryptography.Core
             // verification.
             if(status.Count > 0) status.Clear();
             if (log.IsDebugEnabled) log.Debug("Rozpoczynam weryfikację certyfikatu związanego z podpisem.");
-            // Starts true, so a KeyInfo with no X509 certificates makes this method return true.
+            // Starts true; a KeyInfo with no X509 certificate leaves Status empty, and the method
+            // then returns false.
             bool res = true;
             try
             {
@@ -217,7 +218,7 @@ namespace NortaVan.Cryptography.Core
                 throw;
             }
 
-            return res;
+            return res && status.Count > 0;
         }
     }
 }

@@ -38,6 +38,11 @@ namespace NortaVan.Cryptography.Core
         private XmlElement qualifyingProperties;
 
         /// <summary>
+        /// Klucze publiczne certyfikatów podawane kolejno przez <see cref="GetPublicKey"/>.
+        /// </summary>
+        private IEnumerator<AsymmetricAlgorithm> certificateKeys;
+
+        /// <summary>
         /// Metoda przygotowuje podpisane właściwości XAdES-BES.
         /// </summary>
         /// <param name="cert">Certyfikat podpisującego.</param>
@@ -101,7 +106,7 @@ namespace NortaVan.Cryptography.Core
         }
 
         /// <summary>
-        /// Weryfikuje podpis kluczem z KeyInfo; skróty plików liczone są z ich zawartości.
+        /// Weryfikuje podpis kluczem certyfikatu z KeyInfo; skróty plików liczone są z ich zawartości.
         /// </summary>
         public new bool CheckSignature()
         {
@@ -154,6 +159,28 @@ namespace NortaVan.Cryptography.Core
                 SignedInfo.AddReference(resolved);
             }
             return files;
+        }
+
+        /// <summary>
+        /// Podaje kolejno klucze publiczne certyfikatów z KeyInfoX509Data, których ścieżki
+        /// certyfikacji sprawdza Verifier. Klucz podany wprost (KeyValue) nie jest używany.
+        /// </summary>
+        protected override AsymmetricAlgorithm GetPublicKey()
+        {
+            if (certificateKeys == null) certificateKeys = CertificateKeys().GetEnumerator();
+            if (certificateKeys.MoveNext()) return certificateKeys.Current;
+            certificateKeys = null;
+            return null;
+        }
+
+        private IEnumerable<AsymmetricAlgorithm> CertificateKeys()
+        {
+            IEnumerator clauses = KeyInfo.GetEnumerator(typeof(KeyInfoX509Data));
+            while (clauses.MoveNext())
+            {
+                foreach (X509Certificate2 cert in ((KeyInfoX509Data)clauses.Current).Certificates)
+                    yield return cert.PublicKey.Key;
+            }
         }
 
         /// <summary>
