@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -15,20 +16,29 @@ namespace Security.Tests
                 return AIMsg.Show(AIMsg.AIMsgIcons.Question, "Czy kontynuować?", "Pytanie", buttons);
         }
 
+        /// <summary>
+        /// Delivers a key press as the message loop does: first as a dialog key, then to the focused
+        /// control. A box that the key leaves open is answered No.
+        /// </summary>
         private static DialogResult Press(AIMsg.AIMsgButtons buttons, Keys key)
         {
-            MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
-            using (new DialogDriver().Then("AIMsg", form => onKeyDown.Invoke(form, new object[] { new KeyEventArgs(key) })).Start())
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (new DialogDriver().Then("AIMsg", form =>
+            {
+                Message keyDown = Message.Create(form.ActiveControl.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+                if (!form.ActiveControl.PreProcessMessage(ref keyDown))
+                    wndProc.Invoke(form.ActiveControl, new object[] { keyDown });
+            }).Then("AIMsg", "bwsNO").Start())
                 return AIMsg.Show(AIMsg.AIMsgIcons.Question, "Czy kontynuować?", "Pytanie", buttons);
         }
 
         [Fact]
-        public void ShowReturnsThePressedButtonAndEnterOrEscapeGiveOkOrCancel()
+        public void ShowReturnsThePressedOrFocusedButtonAndEscapeGivesCancel()
         {
             Assert.Equal(DialogResult.Cancel, Show(AIMsg.AIMsgButtons.RetryCancel, "bwsCANCEL"));
             Assert.Equal(DialogResult.Yes, Show(AIMsg.AIMsgButtons.YesNo, "bwsYES"));
-            Assert.Equal(DialogResult.OK, Press(AIMsg.AIMsgButtons.YesNo, Keys.Return));
-            Assert.Equal(DialogResult.Cancel, Press(AIMsg.AIMsgButtons.AbortRetryIgnore, Keys.Escape));
+            Assert.Equal(DialogResult.Yes, Press(AIMsg.AIMsgButtons.YesNo, Keys.Return));
+            Assert.Equal(DialogResult.Cancel, Press(AIMsg.AIMsgButtons.YesNoCancel, Keys.Escape));
         }
 
         [Fact]

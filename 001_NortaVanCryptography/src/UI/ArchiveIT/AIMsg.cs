@@ -95,6 +95,9 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
                 fMessage.TopMost = true;
                 fMessage.Padding = new System.Windows.Forms.Padding(8, 8, 8, 8);
                 fMessage.BackColor = System.Drawing.Color.FromArgb(235, 234, 234);
+                // KeyPreview lets the form's KeyDown handler see Escape while a button has the
+                // focus. Enter on a focused button presses that button.
+                fMessage.KeyPreview = true;
                 fMessage.KeyDown += new System.Windows.Forms.KeyEventHandler(dnmfMessage_KeyDown);
                 fMessage.ShowInTaskbar = false;
             }
@@ -259,10 +262,9 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
         }
         static void dnmfMessage_KeyDown(object sender, KeyEventArgs e)
         {
-            // Keys are matched by enum name, Enter by value: Mono names Keys.Return "Enter". Enter
-            // always returns OK and Escape always returns
-            // Cancel, whatever button set is shown. For example, YesNo plus Enter returns OK, not
-            // Yes.
+            // Keys are matched by enum name, Enter by value: Mono names Keys.Return "Enter". Escape
+            // always returns Cancel, whatever button set is shown. Enter reaches this handler only
+            // when no button has the focus, and then returns OK.
             if (e.KeyCode == Keys.Return)
             {
                 fMessage.DialogResult = DialogResult.OK;
