@@ -254,10 +254,10 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
         {
             if (rtbMessageText.Text.Contains("www"))
             {
-                // Passes everything from the first "www" to the end of the message to
-                // Process.Start, including any text after the address. A click anywhere in the box
-                // triggers this, and a message without "www" does nothing.
-                System.Diagnostics.Process.Start(rtbMessageText.Text.Substring(rtbMessageText.Text.IndexOf("www")));
+                // Passes the address, from the first "www" to the next white space, to
+                // Process.Start. A click anywhere in the box triggers this, and a message without
+                // "www" does nothing.
+                System.Diagnostics.Process.Start(rtbMessageText.Text.Substring(rtbMessageText.Text.IndexOf("www")).Split()[0]);
             }
         }
         static void dnmfMessage_KeyDown(object sender, KeyEventArgs e)
