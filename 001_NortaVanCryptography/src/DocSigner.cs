@@ -25,8 +25,7 @@ namespace NortaVan.Cryptography
 		private IWin32Window hwndParent;
 
 		/// <summary>
-		/// Each call to VerifyDetachedSignature on the same instance appends to this text, and
-		/// nothing in this class clears it.
+		/// Text of the last VerifyDetachedSignature call on this instance; each call clears it first.
 		/// </summary>
 		private StringBuilder status = new StringBuilder();
 
@@ -241,6 +240,7 @@ namespace NortaVan.Cryptography
                 VerificationStatusDialog sds = new VerificationStatusDialog();
                 IList<RichString> txt = NortaVan.Cryptography.Util.CertUtil.CreateStatusString(isSignatureValid, isCertificateOK, certificateStatus, sds.BaseFont);
                 if (log.IsDebugEnabled) log.Debug("Utworzono tekst opisujący status weryfikacji:");
+                status.Clear();
                 foreach (RichString r in txt)
                 {
                     status.Append(r.SelectionText);
@@ -254,6 +254,7 @@ namespace NortaVan.Cryptography
 
                 // The dialog is modal, so this method returns only after the user closes it.
                 sds.ShowDialog(hwndParent);
+                sds.Dispose();
             }
             catch (Exception)
             {
@@ -341,6 +342,7 @@ namespace NortaVan.Cryptography
                 {
                     log.Info("Użytkownik nie wybrał żadnego certyfikatu.");
                 }
+                grid.Dispose();
             }
             catch (Exception)
             {
