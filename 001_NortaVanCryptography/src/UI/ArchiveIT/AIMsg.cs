@@ -124,7 +124,7 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
                 rtbMessageText.TabStop = false;
                 rtbMessageText.TabIndex = 0;
                 rtbMessageText.Text = text;
-                rtbMessageText.ReadOnly = false;
+                rtbMessageText.ReadOnly = true;
                 rtbMessageText.CanPaste(System.Windows.Forms.DataFormats.GetFormat(System.Windows.Forms.DataFormats.Rtf));
                 rtbMessageText.Text = text;
                 rtbMessageText.WordWrap = true;
