@@ -87,7 +87,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void EntryOutsideTargetIsSkippedAndTheRestLands()
+        public void EntryOutsideTargetIsSkippedTheRestLandsAndTheZipStays()
         {
             MakeZip("../x.txt", "inside.txt");
 
@@ -96,6 +96,7 @@ namespace Security.Tests
             Assert.Contains("zip entry \"../x.txt\" is outside of the target directory", output);
             Assert.False(File.Exists(Path.Combine(work, "x.txt")));
             Assert.Equal("new inside.txt", File.ReadAllText(Path.Combine(target, "inside.txt")));
+            Assert.True(File.Exists(zip));
             Assert.True(AppStarted());
         }
 

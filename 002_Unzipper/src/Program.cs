@@ -48,11 +48,10 @@ namespace Unzipper
                 // files before they are overwritten.
                 System.Threading.Thread.Sleep(2000);
 
-                Unzip(zipPath, extractPath);
-
-                // The archive is deleted even when some entries failed, since the result of Unzip
-                // is ignored.
-                File.Delete(zipPath);
+                // The archive is deleted only when every entry was unpacked, so a failed update
+                // can be run again.
+                if (Unzip(zipPath, extractPath))
+                    File.Delete(zipPath);
 
 
                 Process PingProcess = new Process();
