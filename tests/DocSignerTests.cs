@@ -71,6 +71,14 @@ namespace Security.Tests
             return new Signer { Certificate = cert, Resources = files, FileName = signature };
         }
 
+        private XmlElement SignWithUserKey()
+        {
+            Signer signer = SoftwareSigner(new X509Certificate2(Path.Combine(TestStore.Data, "user.pfx"), "test"));
+            signer.PrepareSignature();
+            signer.ReadPrivateKey(null);
+            return signer.Sign();
+        }
+
         [Fact]
         public void SignThenVerifyAndAChangedFileFails()
         {
@@ -170,10 +178,7 @@ namespace Security.Tests
         [Fact]
         public void ChangedSignedPropertiesFailTheSignature()
         {
-            Signer signer = SoftwareSigner(new X509Certificate2(Path.Combine(TestStore.Data, "user.pfx"), "test"));
-            signer.PrepareSignature();
-            signer.ReadPrivateKey(null);
-            Assert.True(XmlUtil.WriteXmlTo(signer.Sign(), signature));
+            Assert.True(XmlUtil.WriteXmlTo(SignWithUserKey(), signature));
 
             XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
             doc.Load(signature);
@@ -187,12 +192,9 @@ namespace Security.Tests
         [Fact]
         public void KeyValueWithoutCertificateFailsBothChecks()
         {
-            Signer signer = SoftwareSigner(new X509Certificate2(Path.Combine(TestStore.Data, "user.pfx"), "test"));
-            signer.PrepareSignature();
-            signer.ReadPrivateKey(null);
-            XmlElement xml = signer.Sign();
+            XmlElement xml = SignWithUserKey();
             KeyInfo keyValue = new KeyInfo();
-            keyValue.AddClause(new RSAKeyValue((RSA)signer.Certificate.PublicKey.Key));
+            keyValue.AddClause(new RSAKeyValue((RSA)new X509Certificate2(Path.Combine(TestStore.Data, "user.pfx"), "test").PublicKey.Key));
             XmlNode keyInfo = xml.GetElementsByTagName("KeyInfo", SignedXml.XmlDsigNamespaceUrl)[0];
             xml.ReplaceChild(xml.OwnerDocument.ImportNode(keyValue.GetXml(), true), keyInfo);
             Assert.True(XmlUtil.WriteXmlTo(xml, signature));
