@@ -54,20 +54,20 @@ namespace Unzipper
                     File.Delete(zipPath);
 
 
-                Process PingProcess = new Process();
+                Process appProcess = new Process();
               
                
                 
-                PingProcess.StartInfo.FileName = appPath;
+                appProcess.StartInfo.FileName = appPath;
             
-                PingProcess.StartInfo.UseShellExecute = false;
-                PingProcess.StartInfo.CreateNoWindow = false;
-                PingProcess.StartInfo.RedirectStandardError = false;
-                PingProcess.StartInfo.RedirectStandardOutput = false;
+                appProcess.StartInfo.UseShellExecute = false;
+                appProcess.StartInfo.CreateNoWindow = false;
+                appProcess.StartInfo.RedirectStandardError = false;
+                appProcess.StartInfo.RedirectStandardOutput = false;
                 // A failed restart is only printed; the update itself is already done.
                 try
                 {
-                    PingProcess.Start();
+                    appProcess.Start();
                     
                 }
                 catch (Exception ex)
