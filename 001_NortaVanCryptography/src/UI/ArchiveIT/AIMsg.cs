@@ -98,7 +98,7 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
                 // KeyPreview lets the form's KeyDown handler see Escape while a button has the
                 // focus. Enter on a focused button presses that button.
                 fMessage.KeyPreview = true;
-                fMessage.KeyDown += new System.Windows.Forms.KeyEventHandler(dnmfMessage_KeyDown);
+                fMessage.KeyDown += new System.Windows.Forms.KeyEventHandler(fMessage_KeyDown);
                 fMessage.ShowInTaskbar = false;
             }
             pMessagePanel = new Panel();
@@ -260,7 +260,7 @@ namespace NortaVan.Cryptography.UI.ArchiveIT
                 System.Diagnostics.Process.Start(rtbMessageText.Text.Substring(rtbMessageText.Text.IndexOf("www")).Split()[0]);
             }
         }
-        static void dnmfMessage_KeyDown(object sender, KeyEventArgs e)
+        static void fMessage_KeyDown(object sender, KeyEventArgs e)
         {
             // Keys are matched by enum name, Enter by value: Mono names Keys.Return "Enter". Escape
             // always returns Cancel, whatever button set is shown. Enter reaches this handler only
