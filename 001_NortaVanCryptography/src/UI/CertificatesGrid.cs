@@ -72,8 +72,8 @@ public class CertificatesGrid : Form
 		{
 			string[] values = new string[4]
 			{
-				GetCommnaName(certificate.SubjectName.Format(multiLine: false)),
-				GetCommnaName(certificate.IssuerName.Format(multiLine: false)),
+				GetCommonName(certificate.SubjectName.Format(multiLine: false)),
+				GetCommonName(certificate.IssuerName.Format(multiLine: false)),
 				certificate.NotAfter.ToString("yyyy-MM-dd"),
 				num.ToString()
 			};
@@ -87,7 +87,7 @@ public class CertificatesGrid : Form
 	/// Returns the last CN= part of a comma-separated name, or the first part trimmed. Example:
 	/// "O=Org, CN=Example" gives "Example".
 	/// </summary>
-	private string GetCommnaName(string subject)
+	private string GetCommonName(string subject)
 	{
 		string text = null;
 		string[] array = subject.Split(',');

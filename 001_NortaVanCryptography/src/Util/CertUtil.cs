@@ -16,7 +16,7 @@ namespace NortaVan.Cryptography.Util
         /// </summary>
         /// <param name="subject">text representation of the DN</param>
         /// <returns>common name</returns>
-        internal static string GetCommnaName(string subject)
+        internal static string GetCommonName(string subject)
         {
             string returnValue = null;
 
@@ -164,7 +164,7 @@ namespace NortaVan.Cryptography.Util
 
                 richString = new RichString();
                 richString.AddText("Podmiot: ");
-                richString.AddText(GetCommnaName(cert.Subject));
+                richString.AddText(GetCommonName(cert.Subject));
                 richString.SelectionFont = baseFont;
                 richString.SelectionColor = Color.Black;
                 richString.AddText(Environment.NewLine);
@@ -172,7 +172,7 @@ namespace NortaVan.Cryptography.Util
 
                 richString = new RichString();
                 richString.AddText("Wystawca: ");
-                richString.AddText(GetCommnaName(cert.Issuer));
+                richString.AddText(GetCommonName(cert.Issuer));
                 richString.SelectionFont = baseFont;
                 richString.SelectionColor = Color.Black;
                 richString.AddText(Environment.NewLine);
