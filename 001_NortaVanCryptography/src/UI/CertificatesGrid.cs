@@ -89,18 +89,17 @@ public class CertificatesGrid : Form
 	/// </summary>
 	private string GetCommonName(string subject)
 	{
-		string text = null;
+		string commonName = null;
 		string[] array = subject.Split(',');
-		string[] array2 = array;
-		foreach (string text2 in array2)
+		foreach (string part in array)
 		{
-			string item = text2.Trim();
+			string item = part.Trim();
 			if (item.StartsWith("CN="))
 			{
-				text = item.Replace("CN=", "");
+				commonName = item.Replace("CN=", "");
 			}
 		}
-		return text ?? array[0].Trim();
+		return commonName ?? array[0].Trim();
 	}
 
 	protected override void Dispose(bool disposing)
