@@ -335,7 +335,7 @@ namespace NortaVan.Cryptography.Core
             csp.KeyNumber = keySpec;
             // Only bit 32 of Flags is honoured, as the machine key store. Flags 33 gives
             // UseMachineKeyStore, Flags 1 gives NoFlags, and all other bits are dropped.
-            csp.Flags = (flags & 32) == 32 ? CspProviderFlags.UseMachineKeyStore : CspProviderFlags.NoFlags;
+            csp.Flags = (flags & ProviderKeyInfo.MachineKeySet) == ProviderKeyInfo.MachineKeySet ? CspProviderFlags.UseMachineKeyStore : CspProviderFlags.NoFlags;
             // UseExistingKey makes the provider fail when the container holds no key, instead of
             // creating a new one.
             csp.Flags |= CspProviderFlags.UseExistingKey;

@@ -13,7 +13,7 @@ namespace NortaVan.Cryptography.Util
         /// <summary>
         /// Flaga zestawu kluczy komputera (CRYPT_MACHINE_KEYSET).
         /// </summary>
-        private const int MachineKeySet = 32;
+        internal const int MachineKeySet = 32;
 
         private static Logger log = LogManager.GetCurrentClassLogger();
 
