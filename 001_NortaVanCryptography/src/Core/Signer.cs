@@ -345,16 +345,14 @@ namespace NortaVan.Cryptography.Core
             {
                 // RSA always uses the exchange key number, whatever KeySpec held.
                 csp.KeyNumber = (int)KeyNumber.Exchange;
-                RSACryptoServiceProvider provider = new RSACryptoServiceProvider(csp);
-                key = provider as AsymmetricAlgorithm;
+                key = new RSACryptoServiceProvider(csp);
                 if (log.IsDebugEnabled) log.Debug("Parametry CSP przekazane do dostawcy RSA.");
             }
             else if (isDSA)
             {
                 // DSA always uses the signature key number, whatever KeySpec held.
                 csp.KeyNumber = (int)KeyNumber.Signature;
-                DSACryptoServiceProvider provider = new DSACryptoServiceProvider(csp);
-                key = provider as AsymmetricAlgorithm;
+                key = new DSACryptoServiceProvider(csp);
                 if (log.IsDebugEnabled) log.Debug("Parametry CSP przekazane do dostawcy DSA.");
             }
             // Never null here, because every other key type has already thrown.
@@ -380,8 +378,7 @@ namespace NortaVan.Cryptography.Core
                 // against that directory.
                 foreach (string resource in resources)
                 {
-                    string currentResource = resource;
-                    FileInfo fi = new FileInfo(currentResource);
+                    FileInfo fi = new FileInfo(resource);
                     dirName = fi.DirectoryName;
                     break;
                 }
@@ -413,8 +410,7 @@ namespace NortaVan.Cryptography.Core
                 // original file is never deleted.
                 foreach (string resource in resources)
                 {
-                    string currentResource = resource;
-                    FileInfo fi = new FileInfo(currentResource);
+                    FileInfo fi = new FileInfo(resource);
                     string urn = XmlUtil.EncodeToUri(fi.Name);
                     if (!(urn.Equals(fi.Name)))
                     {

@@ -113,12 +113,11 @@ namespace NortaVan.Cryptography.Core
                 // does, so the relative references resolve in its directory.
                 foreach (string resource in resources)
                 {
-                    string currentResource = resource;
-                    FileInfo fi = new FileInfo(currentResource);
+                    FileInfo fi = new FileInfo(resource);
                     string urn = XmlUtil.EncodeToUri(fi.Name);
                     if (!(urn.Equals(fi.Name)))
                     {
-                        File.Copy(currentResource, fi.DirectoryName + "/" + urn, true);
+                        File.Copy(resource, fi.DirectoryName + "/" + urn, true);
                     }
                     dirName = fi.DirectoryName;
                     break;
@@ -144,8 +143,7 @@ namespace NortaVan.Cryptography.Core
                 Directory.SetCurrentDirectory(oldCurDirectory);
                 foreach (string resource in resources)
                 {
-                    string currentResource = resource;
-                    FileInfo fi = new FileInfo(currentResource);
+                    FileInfo fi = new FileInfo(resource);
                     string urn = XmlUtil.EncodeToUri(fi.Name);
                     if (!(urn.Equals(fi.Name)))
                     {
